@@ -120,9 +120,9 @@ public class ProgramTests
         using (var demo = new Screen("SFSSilverlightDemo"))
         {
             demo.Type("ConnectButton");
-            demo.Shows("Connected Connection refused");
+            demo.Shows("Connection error Connection refused");
             Thread.Sleep(1500);
-            Assert.EndsWith("\nConnected Connection refused\nTrying to login \n", demo.Shows());
+            Assert.EndsWith("\nConnection error Connection refused\n", demo.Shows());
         }
         using var server = new Server.ChatServer(new[] { "The Library,10" }, 4502);
         using var again = new Screen("SFSSilverlightDemo");
@@ -136,6 +136,7 @@ public class ProgramTests
         using var chat = new Screen("SmartFoxChat");
         chat.Type("BT_Connect");
         Assert.EndsWith("TB_ConnectionErr: Connection refused\nBT_Connect [Connect]\n", chat.Shows("Connection refused"));
+        chat.Type("TB_Port=", "BT_Connect", "TB_Port=9339");
         using var server = Server();
         chat.Type("BT_Connect");
         Assert.Equal("----\nUser name:\nTB_UserName = \nTB_LoginError: \nBT_Login [Login]\n", chat.Shows("BT_Login"));

@@ -30,22 +30,26 @@ namespace SFSSilverlightDemo
         /// </summary>
         private void SFSConnect_Click(object sender, RoutedEventArgs e)
         {
-            // Assign events
-            SFSEvent.onConnection += HandleConnection;
-            // Handlers go on the static SFSEvent events before Connect is called, so the
-            // connection reply already has a handler when it arrives.
-            SFSEvent.onDebugMessage += OnDebugMessage;
-            SFSEvent.onLogin += HandleLogin;
-            SFSEvent.onRoomListUpdate += HandleRoomList;
-            SFSEvent.onJoinRoomError += HandleJoinRoomError;
-            SFSEvent.onJoinRoom += HandleJoinRoom;
-            SFSEvent.onUserCountChange += HandleUserCountChange;
-            SFSEvent.onRandomKey += HandleRandomKey;
-            SFSEvent.onRoundTripResponse += HandleRoundTripResponse;
-            SFSEvent.onRoomAdded += HandleRoomAdded;
-            SFSEvent.onPublicMessage += HandlePublicMessage;
-            SFSEvent.onObjectReceived += HandleObjectReceived;
-            SFSEvent.onLogout += HandleLogout;
+            // The handlers are added on the first click alone, as the events are static.
+            if (smartFox == null)
+            {
+                // Assign events
+                SFSEvent.onConnection += HandleConnection;
+                // Handlers go on the static SFSEvent events before Connect is called, so the
+                // connection reply already has a handler when it arrives.
+                SFSEvent.onDebugMessage += OnDebugMessage;
+                SFSEvent.onLogin += HandleLogin;
+                SFSEvent.onRoomListUpdate += HandleRoomList;
+                SFSEvent.onJoinRoomError += HandleJoinRoomError;
+                SFSEvent.onJoinRoom += HandleJoinRoom;
+                SFSEvent.onUserCountChange += HandleUserCountChange;
+                SFSEvent.onRandomKey += HandleRandomKey;
+                SFSEvent.onRoundTripResponse += HandleRoundTripResponse;
+                SFSEvent.onRoomAdded += HandleRoomAdded;
+                SFSEvent.onPublicMessage += HandlePublicMessage;
+                SFSEvent.onObjectReceived += HandleObjectReceived;
+                SFSEvent.onLogout += HandleLogout;
+            }
             
             // Initialize SmartFoxClient object
             smartFox = new SmartFoxClient(true); // forces usage of low level socket in silverlight for now
@@ -64,6 +68,11 @@ namespace SFSSilverlightDemo
 
         private void HandleConnection(bool success, string error)
         {
+            if (!success)
+            {
+                LogWindow.Text += "\nConnection error " + error;
+                return;
+            }
             LogWindow.Text += "\nConnected " + error;
 
             // Now try logging in

@@ -145,11 +145,13 @@ namespace SmartFoxChat
         private void OnBTConnect_Click(object sender, RoutedEventArgs e)
         {
             Button bt = (Button)sender;
+            // TB_Port must hold a decimal integer, or Int32.Parse throws before the button is
+            // disabled, so the user can mend it and retry.
+            int port = Int32.Parse(TB_Port.Text);
             bt.IsEnabled = false;
 
             sfs.SetQueuePollSpeed(250);
-            // TB_Port must hold a decimal integer, or Int32.Parse throws before Connect runs.
-            sfs.Connect(TB_IpAddress.Text,Int32.Parse(TB_Port.Text));
+            sfs.Connect(TB_IpAddress.Text,port);
         }
 
         private void OnBTLogin_Click(object sender, RoutedEventArgs e)
